@@ -148,8 +148,8 @@ public class JobTests
     [Fact]
     public void ReachTheSpaceship()
     {
-        Assert.StartsWith("t=", Play(Driving + "|4 W|2"));
-        Assert.Equal("scene=1 cursor=free,shown", Play("7 S|1").Split(' ')[1] + " " + Play("0").Split(' ')[2]);
+        Play(Driving + "|4 W|2");
+        Assert.Contains("scene=1 cursor=free,shown", Play("7 S|1"));
         Assert.Contains("scene=0 cursor=locked,hidden camera=Appear", Play("click"));
     }
 

@@ -43,7 +43,7 @@ namespace UnityEngine
             hit = new RaycastHit { distance = maxDistance };
             bool found = false;
             direction = direction.normalized;
-            foreach (var c in Engine.Colliders().Where(c => (layerMask & 1 << c.gameObject.layer) != 0))
+            foreach (var c in Engine.Live<Collider>().Where(c => (layerMask & 1 << c.gameObject.layer) != 0))
             {
                 Vector3 low = c.transform.position - c.size / 2, high = c.transform.position + c.size / 2;
                 float enter = 0, exit = float.PositiveInfinity;

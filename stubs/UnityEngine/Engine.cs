@@ -258,19 +258,17 @@ namespace UnityEngine
                 ?.Invoke(script, BindingFlags.DoNotWrapExceptions, null, args, null);
 
         internal static IEnumerable<GameObject> Tree(GameObject o) =>
-            o.transform.children.ToList().SelectMany(c => Tree(c.gameObject)).Prepend(o);
+            o.transform.children.SelectMany(c => Tree(c.gameObject)).Prepend(o);
 
-        static IEnumerable<T> Live<T>() where T : Behaviour =>
+        internal static IEnumerable<T> Live<T>() where T : Behaviour =>
             objects.ToList().SelectMany(o => o.components.OfType<T>().ToList())
                 .Where(c => c.enabled && !c.destroyed && c.gameObject.activeInHierarchy);
 
         static IEnumerable<MonoBehaviour> Scripts() => Live<MonoBehaviour>().Where(s => s.awoken);
 
-        internal static IEnumerable<Collider> Colliders() => Live<Collider>();
-
         static void Triggers()
         {
-            var colliders = Colliders().ToList();
+            var colliders = Live<Collider>().ToList();
             var meeting = new HashSet<(Collider, Collider)>();
             for (int i = 0; i < colliders.Count; i++)
             for (int j = i + 1; j < colliders.Count; j++)
