@@ -262,7 +262,7 @@ namespace UnityEngine
 
         internal static IEnumerable<T> Live<T>() where T : Behaviour =>
             objects.ToList().SelectMany(o => o.components.OfType<T>().ToList())
-                .Where(c => c.enabled && !c.destroyed && c.gameObject.activeInHierarchy);
+                .Where(c => c.enabled && c.gameObject.activeInHierarchy);
 
         static IEnumerable<MonoBehaviour> Scripts() => Live<MonoBehaviour>().Where(s => s.awoken);
 
