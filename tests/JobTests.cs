@@ -198,17 +198,18 @@ public class JobTests
     {
         var music = Example.player.music;
         var player = Example.player;
-        Play("9|0 R");
+        Play("9|1 R");
         Assert.NotEqual(player, Example.player);
         Assert.True(player == null && music != null);
         Play("click");
         Assert.DoesNotContain("objective", Play("1"));
-        Assert.Contains("objective", Play("8"));
+        Assert.Contains("objective", Play("7"));
+        Assert.Equal(1, Count("Music"));
         UnityEngine.Object.Instantiate(Example.meteor).transform.position = Player.position + Vector3.up * 20;
         Play("1");
         player = Example.player;
-        Assert.Contains("cursor=locked,hidden", Play("click"));
-        Assert.True(player == null && music != null);
+        Assert.Contains("cursor=locked,hidden", Play("click|0"));
+        Assert.True(player == null && music != null && Count("Music") == 1);
         Play("0 Escape");
         Assert.True(Application.quitRequested);
     }

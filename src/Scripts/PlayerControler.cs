@@ -8,6 +8,7 @@ public class PlayerControler : MonoBehaviour
     public static PlayerControler instance;
     public Transform footParticle;
     public AudioSource music;
+    private static AudioSource _music;
     public static Transform _transform;
     private float _currentSpeed;
     private Camera _camera;
@@ -36,7 +37,8 @@ public class PlayerControler : MonoBehaviour
     
     void Awake()
     {
-        DontDestroyOnLoad(music);
+        if (_music == null) DontDestroyOnLoad(_music = music);
+        else Destroy(music.gameObject);
         _transform = transform;
         instance = this;
         _sittingTarget = new Vector3(-0.133f, -0.75f, -0.53f);
@@ -90,7 +92,7 @@ public class PlayerControler : MonoBehaviour
             {
                 Application.Quit();
             }
-            else if (Input.GetKey(KeyCode.R))
+            else if (Input.GetKeyDown(KeyCode.R))
             {
                 SceneManager.LoadScene(0);
             }

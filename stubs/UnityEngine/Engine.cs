@@ -189,7 +189,7 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            objects.Clear();
+            objects.ToList().ForEach(Kill);
             kept.Clear();
             doomed.Clear();
             routines.Clear();
