@@ -16,7 +16,7 @@ public class PlayerControler : MonoBehaviour
     private Animator _animator;
     private static Vector3 _cameraOffset;
     private Vector3 _rotationTarget;
-    private float _deltaPos;
+    private float _deltaRotation;
     private Rigidbody _rb;
     private ParticleSystem.EmissionModule _dustParticle;
     private WaitForSeconds _footprintWait;
@@ -66,7 +66,7 @@ public class PlayerControler : MonoBehaviour
     {
         _pState = PlayerState.Alive;
         _currentSpeed = 0;
-        _deltaPos = 0;
+        _deltaRotation = 0;
         UISys.ObjectiveUI("Find lunar rover wheels", "", true);
         StartCoroutine(RefreshProgress(2.3f,"Find lunar rover wheels", $"{Rover.wheelCount}/{4} wheels found"));
     }
@@ -118,11 +118,11 @@ public class PlayerControler : MonoBehaviour
                     }
                     if (_currentSpeed == 0)
                     {
-                        _deltaPos = (Mathf.Abs(_transform.rotation.y) - Mathf.Abs(Quaternion.Euler(_rotationTarget).y)) * 10;
-                        if (Mathf.Abs(_deltaPos) > 0)
+                        _deltaRotation = (Mathf.Abs(_transform.rotation.y) - Mathf.Abs(Quaternion.Euler(_rotationTarget).y)) * 10;
+                        if (Mathf.Abs(_deltaRotation) > 0)
                         {
                             _dustParticle.rateOverTime = 1;
-                            _animator.SetFloat("Rotate",_deltaPos);
+                            _animator.SetFloat("Rotate",_deltaRotation);
                         }
                         else
                         {
@@ -213,7 +213,7 @@ public class PlayerControler : MonoBehaviour
         }
     }
 
-    private Vector2 ScreenToWorldPos()
+    private Vector2 WorldToScreenPos()
     {
         return _camera.WorldToScreenPoint(_transform.position);
     }
