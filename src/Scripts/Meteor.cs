@@ -27,7 +27,7 @@ public class Meteor: MonoBehaviour
             transform.position += Time.deltaTime * 70 * direction;
             if (Physics.Raycast(transform.position, -Vector3.up, out hit, 3, lm) && hit.distance < 1.5f)
             {
-                GameObject soundGO = Instantiate(sound.gameObject);
+                GameObject soundGO = Instantiate(sound);
                 soundGO.transform.position = transform.position;
                 PlayerControler.instance.StartCoroutine(PlayerControler.instance.DestroyAfterTime(1.4f, soundGO));
 

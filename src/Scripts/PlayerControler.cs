@@ -68,7 +68,7 @@ public class PlayerControler : MonoBehaviour
         _currentSpeed = 0;
         _deltaRotation = 0;
         UISys.ObjectiveUI("Find lunar rover wheels", "", true);
-        StartCoroutine(RefreshProgress(2.3f,"Find lunar rover wheels", $"{Rover.wheelCount}/{4} wheels found"));
+        StartCoroutine(RefreshProgress(2.3f,"Find lunar rover wheels", $"{Rover.wheelCount}/4 wheels found"));
     }
     
     public static void Death()
@@ -241,7 +241,7 @@ public class PlayerControler : MonoBehaviour
         else
         {
             item.transform.SetParent(null,true);
-            Destroy(item.gameObject);
+            Destroy(item);
             Rover.AddWheel();
             if (Rover.wheelCount == 4)
             {
@@ -249,7 +249,7 @@ public class PlayerControler : MonoBehaviour
             }
             else
             {
-                StartCoroutine(RefreshProgress(0.5f,"Find lunar rover wheels",$"{Rover.wheelCount}/{4} wheels found"));
+                StartCoroutine(RefreshProgress(0.5f,"Find lunar rover wheels",$"{Rover.wheelCount}/4 wheels found"));
             }
         }
     }

@@ -139,7 +139,7 @@ public class Rover : MonoBehaviour
         }
         for (int x = 0; x < wheels.Length; x++)
         {
-            if (Physics.Raycast(wheels[x].position, -wheels[x].transform.up*3, out RaycastHit hit))
+            if (Physics.Raycast(wheels[x].position, -wheels[x].up*3, out RaycastHit hit))
             {
                 wheels[x].position = new Vector3(wheels[x].position.x, hit.point.y + wheelTreshold, wheels[x].position.z);
                 wheels[x].localPosition = new Vector3(_wheelsOffsets[x].x, Mathf.Clamp(wheels[x].localPosition.y, -1.9f, -1.05f), _wheelsOffsets[x].z);

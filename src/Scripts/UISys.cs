@@ -98,7 +98,7 @@ public class UISys : MonoBehaviour
             {
                 if (_bubbleUI[x].target != null && _bubbleUI[x].target.parent == null)
                 {
-                    if ((int)Vector3.Distance(_bubbleUI[x].target.position, PlayerControler._transform.position) < 350)
+                    if (Vector3.Distance(_bubbleUI[x].target.position, PlayerControler._transform.position) < 350)
                     {
                         _bubbleUI[x].uiObject.gameObject.SetActive(true);
                         _bubbleUI[x].uiObject.position = WorldToScreen(_bubbleUI[x].target.position + _bubbleUI[x].target.up*10);
