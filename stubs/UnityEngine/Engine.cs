@@ -57,7 +57,6 @@ namespace UnityEngine
         public bool activeSelf { get; internal set; } = true;
         internal List<Component> components = new();
         public Transform transform;
-        public GameObject gameObject => this;
 
         public GameObject(string name)
         {
